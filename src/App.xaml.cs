@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace GameFriend;
+
+public partial class App : Application
+{
+}
