@@ -170,8 +170,9 @@ public class FilePatcher
                     // so its byte format is kept.
                     string content = File.ReadAllText(filePath, enc);
 
-                    // Aplikace replace
-                    if (content.Contains(patch.Find))
+                    // Aplikace replace. When Replace holds Find and is already present, the patch
+                    // counts as applied, so a reinstall does not replace Find inside it again.
+                    if (content.Contains(patch.Find) && !(patch.Replace.Contains(patch.Find) && content.Contains(patch.Replace)))
                     {
                         // Replace changes every occurrence of Find, not just the first one.
                         content = content.Replace(patch.Find, patch.Replace);
@@ -181,9 +182,9 @@ public class FilePatcher
                     }
                     else if (content.Contains(patch.Replace))
                     {
-                        // Find is missing but Replace is present, so the patch counts as already
-                        // applied. Example: Find "A", Replace "B", content "xBy". Rerunning the
-                        // install therefore succeeds.
+                        // Find is missing, or held by a Replace already present, so the patch
+                        // counts as already applied. Example: Find "A", Replace "B", content "xBy".
+                        // Rerunning the install therefore succeeds.
                         OnLog?.Invoke($"  Patch: {patch.File} (již aplikován)");
                         installed++;
                     }
